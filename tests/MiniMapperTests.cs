@@ -67,6 +67,6 @@ public class MiniMapperTests
         Assert.Equal(30, rows[0].Age);
         Assert.Equal(-1, rows[0].Count);
         Assert.Equal(7, rows[1].Count);
-        Assert.Equal("Y", rows[1].Other);
+        Assert.Equal("X", rows[0].Other);
     }
 }
